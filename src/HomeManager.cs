@@ -259,6 +259,7 @@ public class HomeManager : MonoBehaviour
                 {
                     Debug.Log(player_name + "でログイン成功");
                     Debug.Log("token取得");
+                    GameData.onlineMode = true;
                     SaveDataManager.playerData.last_login = player_name;
                     SaveDataManager.SavePlayers();
                     SaveDataManager.Load(player_name);
@@ -267,7 +268,6 @@ public class HomeManager : MonoBehaviour
 
                     GameData.token = text;
                     GameData.player_name = player_name;
-                    GameData.onlineMode = true;
 
                     sign_inPanel.SetActive(false);
                     yield return StartCoroutine(Check_Songs_and_News());
@@ -453,6 +453,7 @@ public class HomeManager : MonoBehaviour
                     Debug.Log("認証成功");
                     Debug.Log(player_name + "でログイン成功");
                     Debug.Log("token取得");
+                    GameData.onlineMode = true;
                     SaveDataManager.playerData.last_login = player_name;
                     SaveDataManager.SavePlayers();
                     SaveDataManager.Load(player_name);
@@ -461,7 +462,6 @@ public class HomeManager : MonoBehaviour
 
                     GameData.token = text;
                     GameData.player_name = player_name;
-                    GameData.onlineMode = true;
                 }
             }
         }

@@ -25,7 +25,7 @@ public static class SaveDataManager
         public string player_name {get; set;}
         public string password {get; set;}
         public string last_check_date {get; set;}
-        public Dictionary<string, ScoreData> score_data {get; set;}
+        public Dictionary<string, ScoreData> score_data {get; set;} = new Dictionary<string, ScoreData>();
         public List<string> storyRead {get; set;} = new List<string>();
         public Settings settings {get; set;} = new Settings();
     }
@@ -33,10 +33,10 @@ public static class SaveDataManager
     public class ScoreData{
         public bool isLocked {get; set;}
         /// <summary>
-        /// Keyed by difficulty name. Lookups throw if that difficulty was never set.
+        /// Keyed by difficulty name.
         /// </summary>
-        public Dictionary<string, int> score {get; set;} //EASY, NORMAL, HARD の順
-        public Dictionary<string, string> result {get; set;}
+        public Dictionary<string, int> score {get; set;} = new Dictionary<string, int>(); //EASY, NORMAL, HARD の順
+        public Dictionary<string, string> result {get; set;} = new Dictionary<string, string>();
     }
 
     public class Settings{
@@ -141,16 +141,16 @@ public static class SaveDataManager
     }
 
     public static int GetScore(string song_id, string difficulty){
-        if(saveData.score_data.ContainsKey(song_id)){
+        if(saveData.score_data.ContainsKey(song_id) && saveData.score_data[song_id].score.ContainsKey(difficulty)){
             return saveData.score_data[song_id].score[difficulty];
         }else{
-            // -1 means no record. Any real score compares higher.
+            // -1 means no record of the song or of that difficulty. Any real score compares higher.
             return -1;
         }
     }
 
     public static string GetResult(string song_id, string difficulty){
-        if(saveData.score_data.ContainsKey(song_id)){
+        if(saveData.score_data.ContainsKey(song_id) && saveData.score_data[song_id].result.ContainsKey(difficulty)){
             return saveData.score_data[song_id].result[difficulty];
         }else{
             return "";
