@@ -97,7 +97,7 @@ public class GameDirector : MonoBehaviour
         // is used in its place.
         if(GameData.chart.songID == ""){
             GameData.chart = new Chart{
-                songID = "0", songTitle = "トロピカル無職", composer = "サンプル作曲者", chartEditor = "サンプル譜面師", illustrator = "サンプル絵師", chartFile = "0.chart", bpm = 120, offset = -0.64f, beat = 4, songVol = 0.8f
+                songID = "0", songTitle = "トロピカル無職", composer = "サンプル作曲者", chartEditor = "サンプル譜面師", illustrator = "サンプル絵師", chartFile = "0.chart", bpm = 120, offset = -0.64f, beat = 4, songVol = 0.8f, jacketPath = Application.dataPath + "/Data/Songs/NoImage.png"
             };
             GameData.chart.level[1] = 8;
             GameData.difficulty = "NORMAL";

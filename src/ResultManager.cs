@@ -70,7 +70,8 @@ public class ResultManager : MonoBehaviour
                 composer = "サンプル作曲者",
                 chartEditor = "サンプル譜面作者",
                 illustrator = "sample_artist",
-                chartFile = "0.chart"
+                chartFile = "0.chart",
+                jacketPath = Application.dataPath + "/Data/Songs/NoImage.png"
             };
             // level[1] is the NORMAL slot, since levels are ordered EASY, NORMAL, HARD.
             chart.level[1] = 8;
