@@ -4,6 +4,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using TMPro;
 using UnityEngine;
@@ -36,6 +37,10 @@ public static class Program
             try
             {
                 Exec(line.Trim());
+            }
+            catch (TargetInvocationException e)
+            {
+                Console.WriteLine(e.InnerException);
             }
             catch (Exception e)
             {
@@ -75,7 +80,7 @@ public static class Program
                 foreach (var k in keys()) Input.SetKey(k, true);
                 PlayerLoop.Frame();
                 foreach (var k in keys()) Input.SetKey(k, false);
-                return;
+                break;
             case "hold":
             case "release":
                 foreach (var k in keys()) Input.SetKey(k, words[0] == "hold");
