@@ -22,6 +22,8 @@ public static class Program
 
     public static void Start(string scene)
     {
+        if (Environment.GetEnvironmentVariable("ALSA_CONFIG_PATH") == null)
+            Environment.SetEnvironmentVariable("ALSA_CONFIG_PATH", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "asound.conf"));
         Scenes.Register();
         SceneManager.LoadScene(scene);
         PlayerLoop.Frame();

@@ -71,6 +71,8 @@ public static class Scenes
         ui.miss = Prefab("miss", typeof(JudgeUIcontroller));
         ui.lanes = Enumerable.Range(0, 8).Select(i => new GameObject("lane" + i)).ToArray();
         foreach (var lane in ui.lanes) lane.AddComponent<MeshRenderer>();
+        ui.color1 = Color.cyan;
+        ui.color2 = Color.yellow;
         Fill(director, ui, Add<NoteJudgement>(), Add<SeHandler>(), Add<SoundManager>());
         director.pausePanel.SetActive(false);
     }
