@@ -75,6 +75,7 @@ public class PlayTests
                     Input.SetKey(Lane[hold.gate], true);
                     PlayerLoop.Frame();
                     Assert.Equal("touchedMatl", hold.instance.GetComponent<MeshRenderer>().material.name);
+                    Assert.Equal(6000f / 120 / hold.scrollTime, hold.instance.GetComponent<MeshFilter>().mesh.vertices[2].z, 3);
                     Until(director.initialNoteTime + hold.longNoteTimes.Last() + 0.1);
                     Input.SetKey(Lane[hold.gate], false);
                 }
@@ -97,6 +98,23 @@ public class PlayTests
             Assert.Equal(("FAILED", "MIss:15", "< NORMAL:>トロピカル無職"), (Game.Text("ResultUI"), Game.Text("MissUI"), Game.Text("TitleUI")));
             game.Do("click SongSelect");
             Assert.NotNull(Game.Find<SS_UImanager>());
+        }
+    }
+
+    [Fact]
+    public void ChartDirectivesChangeTheNoteTimesAndScroll()
+    {
+        using (var game = new Game("ChartMaker_Home"))
+        {
+            var chart = System.IO.Path.Combine(game.Data, "directives.chart");
+            System.IO.File.WriteAllText(chart, "ID:8\nWAVE:" + System.IO.Path.Combine(game.Data, "Data/Songs/0.wav") + "\nBPM:120\nOFFSET:0\nBEAT:4\n" +
+                "DIFFICULTY:HARD,3\n#START\n1:1\n#BPMCHANGE 60\n#BEAT 2\n1:2,1:3\n#DELAY 0.5\n#SCROLLTIME 2\n3{3}:4\n#END\n");
+            game.Do("set ifChartPath " + chart, "call ChartMaker_HomeManager.TestPlay HARD");
+            PlayerLoop.Frame();
+            var notes = Game.Find<GameDirector>().notesList;
+            Assert.Equal(new[] { 0, 2, 3, 4.5 }, notes.Select(n => n.time));
+            Assert.Equal(new[] { 1f, 1, 1, 2 }, notes.Select(n => n.scrollTime));
+            Assert.Equal(new[] { 5, 5.5, 6, 6.5 }, notes[3].longNoteTimes);
         }
     }
 
