@@ -51,7 +51,10 @@ public static class Program
         }
     }
 
-    /// <summary>Does one command, then runs a frame (or, for wait, that many seconds of frames).</summary>
+    /// <summary>
+    /// Does one command, then runs a frame (or, for wait, that many seconds of frames); a frame that
+    /// loads a scene is followed by one that starts it.
+    /// </summary>
     public static void Exec(string line)
     {
         var words = line.Split(' ');
@@ -101,7 +104,7 @@ public static class Program
             default:
                 throw new ArgumentException("unknown command");
         }
-        PlayerLoop.Frame();
+        if (PlayerLoop.Frame()) PlayerLoop.Frame();
     }
 
     static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);

@@ -34,7 +34,6 @@ public class ChartMakerTests
             var chart = Path.Combine(game.Data, "test.chart");
             File.WriteAllText(chart, "WAVE:" + Wav(game) + "\n" + game.Read("Data/Songs/0.chart"));
             game.Do("set ifChartPath " + chart, "call ChartMaker_HomeManager.TestPlay NORMAL");
-            PlayerLoop.Frame();
             Assert.Equal(15, Game.Find<GameDirector>().notesList.Count);
             Assert.True(GameData.testPlay && GameData.chart.songTitle == "トロピカル無職" && GameData.chart.level[1] == 8 && GameData.chart.songVol == 0.8f);
             for (int i = 0; i < 60 * 20 && Game.Find<ChartMaker_HomeManager>() == null; i++) PlayerLoop.Frame();
@@ -154,7 +153,6 @@ public class ChartMakerTests
         using (var game = NewChart())
         {
             game.Do("set dDifficulty 2", "call ChartMaker.CloseDialog", "press D", "press LeftShift+RightArrow", "press F", "call ChartMaker.TestPlay");
-            PlayerLoop.Frame();
             Assert.True(GameData.editMode && GameData.debugMode && GameData.startMeasure == 1 && GameData.difficulty == "HARD");
             Assert.Single(Game.Find<GameDirector>().notesList);
             for (int i = 0; i < 60 * 20 && Game.Find<ChartMaker>() == null; i++) PlayerLoop.Frame();

@@ -9,9 +9,7 @@ public class PlayTests
     /// <summary>Chooses the sample song's NORMAL chart on the song selection screen and plays it.</summary>
     static Game PlaySample()
     {
-        var game = new Game("SongSelectionScene").Do("click 0 4.5", "call SS_UImanager.level_normal", "call SS_UImanager.play");
-        PlayerLoop.Frame();
-        return game;
+        return new Game("SongSelectionScene").Do("click 0 4.5", "call SS_UImanager.level_normal", "call SS_UImanager.play");
     }
 
     /// <summary>Runs frames up to the one nearest to that dspTime.</summary>
@@ -110,7 +108,6 @@ public class PlayTests
             System.IO.File.WriteAllText(chart, "ID:8\nWAVE:" + System.IO.Path.Combine(game.Data, "Data/Songs/0.wav") + "\nBPM:120\nOFFSET:0\nBEAT:4\n" +
                 "DIFFICULTY:HARD,3\n#START\n1:1\n#BPMCHANGE 60\n#BEAT 2\n1:2,1:3\n#DELAY 0.5\n#SCROLLTIME 2\n3{3}:4\n#END\n");
             game.Do("set ifChartPath " + chart, "call ChartMaker_HomeManager.TestPlay HARD");
-            PlayerLoop.Frame();
             var notes = Game.Find<GameDirector>().notesList;
             Assert.Equal(new[] { 0, 2, 3, 4.5 }, notes.Select(n => n.time));
             Assert.Equal(new[] { 1f, 1, 1, 2 }, notes.Select(n => n.scrollTime));

@@ -231,8 +231,8 @@ namespace UnityEngine
 
         internal static void Report(Exception e) => Console.WriteLine(e);
 
-        /// <summary>One frame: Start, Update, coroutines, destroys, then a pending scene load.</summary>
-        public static void Frame()
+        /// <summary>One frame: Start, Update, coroutines, destroys, then a pending scene load (answers true).</summary>
+        public static bool Frame()
         {
             frame++;
             Time.time += Time.deltaTime;
@@ -251,19 +251,17 @@ namespace UnityEngine
                 destroys.Remove(d);
                 Kill(d.obj);
             }
-            if (pendingScene != null)
+            var scene = pendingScene;
+            pendingScene = null;
+            if (scene != null && !scenes.ContainsKey(scene)) Debug.Log("Scene '" + scene + "' couldn't be loaded because it has not been added to the build settings");
+            else if (scene != null)
             {
-                var scene = pendingScene;
-                pendingScene = null;
-                if (scenes.TryGetValue(scene, out var build))
-                {
-                    foreach (var o in roots.ToArray()) Kill(o);
-                    behaviours = new List<MonoBehaviour>();
-                    build();
-                }
-                else Debug.Log("Scene '" + scene + "' couldn't be loaded because it has not been added to the build settings");
+                foreach (var o in roots.ToArray()) Kill(o);
+                behaviours = new List<MonoBehaviour>();
+                scenes[scene]();
             }
             Input.EndFrame();
+            return scene != null && scenes.ContainsKey(scene);
         }
 
         static void Kill(Object obj)
