@@ -109,7 +109,7 @@ public static class Program
 
     static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);
 
-    static GameObject Named(string name) => PlayerLoop.Objects.First(o => o.name == name);
+    public static GameObject Named(string name) => PlayerLoop.Objects.First(o => o.name == name);
 
     static void Call(string type, string method, string arg)
     {

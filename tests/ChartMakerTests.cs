@@ -36,7 +36,7 @@ public class ChartMakerTests
             game.Do("set ifChartPath " + chart, "call ChartMaker_HomeManager.TestPlay NORMAL");
             Assert.Equal(15, Game.Find<GameDirector>().notesList.Count);
             Assert.True(GameData.testPlay && GameData.chart.songTitle == "トロピカル無職" && GameData.chart.level[1] == 8 && GameData.chart.songVol == 0.8f);
-            for (int i = 0; i < 60 * 20 && Game.Find<ChartMaker_HomeManager>() == null; i++) PlayerLoop.Frame();
+            Game.FramesUntil<ChartMaker_HomeManager>(20);
             Assert.NotNull(Game.Find<ChartMaker_HomeManager>());
         }
     }
@@ -155,8 +155,7 @@ public class ChartMakerTests
             game.Do("set dDifficulty 2", "call ChartMaker.CloseDialog", "press D", "press LeftShift+RightArrow", "press F", "call ChartMaker.TestPlay");
             Assert.True(GameData.editMode && GameData.debugMode && GameData.startMeasure == 1 && GameData.difficulty == "HARD");
             Assert.Single(Game.Find<GameDirector>().notesList);
-            for (int i = 0; i < 60 * 20 && Game.Find<ChartMaker>() == null; i++) PlayerLoop.Frame();
-            PlayerLoop.Frame();
+            Game.FramesUntil<ChartMaker>(20);
             Assert.Equal(("2小節目(全2小節)", "1:2", 2), (Game.Text("tMeasure"), Game.Text("tMeasureCode"), Game.Object("dDifficulty").GetComponent<TMPro.TMP_Dropdown>().value));
         }
     }

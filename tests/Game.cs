@@ -51,7 +51,14 @@ public sealed class Game : IDisposable
     }
 
     public static T Find<T>() => Scenes.Find<T>();
-    public static GameObject Object(string name) => PlayerLoop.Objects.First(o => o.name == name);
+
+    /// <summary>Runs frames until a script of the scene that T belongs to has started (at most that long).</summary>
+    public static void FramesUntil<T>(int seconds)
+    {
+        for (int i = 0; i < 60 * seconds && Find<T>() == null; i++) PlayerLoop.Frame();
+        PlayerLoop.Frame();
+    }
+    public static GameObject Object(string name) => Program.Named(name);
     public static bool Shows(string name) => Object(name).activeInHierarchy;
     public static string Text(string name) => Object(name).GetComponent<TMP_Text>()?.text ?? Object(name).GetComponent<TMP_InputField>().text;
     public string Read(string path) => File.ReadAllText(Path.Combine(Data, path));

@@ -26,12 +26,6 @@ public class PlayTests
         foreach (var k in keys) Input.SetKey(k, false);
     }
 
-    static void UntilResult()
-    {
-        for (int i = 0; i < 60 * 30 && Game.Find<ResultManager>() == null; i++) PlayerLoop.Frame();
-        PlayerLoop.Frame();
-    }
-
     [Fact]
     public void SongListShowsTitlesLevelsAndJacketAndPlaysOnlyAChartThatExists()
     {
@@ -78,7 +72,7 @@ public class PlayTests
                     Input.SetKey(Lane[hold.gate], false);
                 }
             }
-            UntilResult();
+            Game.FramesUntil<ResultManager>(30);
             Assert.Equal((1000000, 17, 17, 0, 0, 0, 0), (GameData.score, GameData.perfectCount, GameData.combo, GameData.greatCount, GameData.goodCount, GameData.badCount, GameData.missCount));
             Assert.Equal("ALL_PERFECT", Game.Text("ResultUI"));
             game.Do("click Retry");
@@ -91,7 +85,7 @@ public class PlayTests
     {
         using (var game = PlaySample())
         {
-            UntilResult();
+            Game.FramesUntil<ResultManager>(30);
             Assert.Equal((0, 15, 0), (GameData.score, GameData.missCount, GameData.perfectCount));
             Assert.Equal(("FAILED", "MIss:15", "< NORMAL:>トロピカル無職"), (Game.Text("ResultUI"), Game.Text("MissUI"), Game.Text("TitleUI")));
             game.Do("click SongSelect");
@@ -147,7 +141,7 @@ public class PlayTests
             Input.SetKey(KeyCode.D, true);
             Game.Frames(1);
             Input.SetKey(KeyCode.D, false);
-            UntilResult();
+            Game.FramesUntil<ResultManager>(30);
             Assert.Equal((6, 1, 2, 1, 7, 2, 1), (GameData.perfectCount, GameData.greatCount, GameData.goodCount, GameData.badCount, GameData.missCount, GameData.fastCount, GameData.lateCount));
             Assert.Equal(798 * 1000000 / 1700, GameData.score);
         }

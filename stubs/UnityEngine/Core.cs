@@ -253,15 +253,16 @@ namespace UnityEngine
             }
             var scene = pendingScene;
             pendingScene = null;
-            if (scene != null && !scenes.ContainsKey(scene)) Debug.Log("Scene '" + scene + "' couldn't be loaded because it has not been added to the build settings");
-            else if (scene != null)
+            var loads = scene != null && scenes.ContainsKey(scene);
+            if (loads)
             {
                 foreach (var o in roots.ToArray()) Kill(o);
                 behaviours = new List<MonoBehaviour>();
                 scenes[scene]();
             }
+            else if (scene != null) Debug.Log("Scene '" + scene + "' couldn't be loaded because it has not been added to the build settings");
             Input.EndFrame();
-            return scene != null && scenes.ContainsKey(scene);
+            return loads;
         }
 
         static void Kill(Object obj)

@@ -52,8 +52,8 @@ namespace UnityEngine.Networking
             var u = url.Contains("://") ? url : "http://" + url;
             try
             {
-                if (u.StartsWith("file://")) downloadHandler.Receive("/" + u.Substring(7).TrimStart('/'), File.ReadAllBytes("/" + u.Substring(7).TrimStart('/')));
-                else downloadHandler.Receive(u, Http(u));
+                var file = u.StartsWith("file://") ? "/" + u.Substring(7).TrimStart('/') : null;
+                downloadHandler.Receive(file ?? u, file != null ? File.ReadAllBytes(file) : Http(u));
                 result = Result.Success;
             }
             catch (WebException e) when (e.Response is HttpWebResponse r)
