@@ -5,7 +5,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -91,11 +90,7 @@ public static class Program
                 foreach (var k in keys()) Input.SetKey(k, words[0] == "hold");
                 break;
             case "wait":
-                for (int i = 0; i < Math.Round(Number(words[1]) * 60); i++)
-                {
-                    PlayerLoop.Frame();
-                    Thread.Sleep(1000 / 60);
-                }
+                for (int i = 0; i < Math.Round(Number(words[1]) * 60); i++) PlayerLoop.Frame();
                 return;
             case "show":
                 foreach (var s in PlayerLoop.Objects.Where(s => s.activeInHierarchy))

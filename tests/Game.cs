@@ -44,7 +44,7 @@ public sealed class Game : IDisposable
         return this;
     }
 
-    /// <summary>Runs frames without the host's real-time pause.</summary>
+    /// <summary>Runs frames for that much game time.</summary>
     public static void Frames(double seconds)
     {
         for (int i = 0; i < Math.Round(seconds * 60); i++) PlayerLoop.Frame();

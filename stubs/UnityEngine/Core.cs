@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 
 namespace UnityEngine
 {
@@ -187,6 +188,7 @@ namespace UnityEngine
         internal static readonly List<(Object obj, float time)> destroys = new List<(Object, float)>();
         internal static string pendingScene;
         internal static int frame;
+        static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
 
         /// <summary>Every object of the scene, parents before their children.</summary>
         public static IEnumerable<GameObject> Objects => roots.ToArray().SelectMany(Tree);
@@ -234,6 +236,11 @@ namespace UnityEngine
         /// <summary>One frame: Start, Update, coroutines, destroys, then a pending scene load (answers true).</summary>
         public static bool Frame()
         {
+            // As in the engine, a frame also takes its 1/60 s of real time: what the scripts start on
+            // other threads (SoundPlayer's sounds, Task.Delay) keeps pace with the frames.
+            var rest = 1000 / 60 - (int)clock.ElapsedMilliseconds;
+            if (rest > 0) Thread.Sleep(rest);
+            clock.Restart();
             frame++;
             Time.time += Time.deltaTime;
             AudioSettings.dspTime += Time.deltaTime;
