@@ -44,11 +44,8 @@ public sealed class Game : IDisposable
         return this;
     }
 
-    /// <summary>Runs frames for that much game time.</summary>
-    public static void Frames(double seconds)
-    {
-        for (int i = 0; i < Math.Round(seconds * 60); i++) PlayerLoop.Frame();
-    }
+    /// <summary>Runs frames for that much game time, as the host's wait does.</summary>
+    public static void Frames(double seconds) => Program.Exec(FormattableString.Invariant($"wait {seconds}"));
 
     public static T Find<T>() => Scenes.Find<T>();
 
