@@ -189,6 +189,7 @@ public class ChartMaker: MonoBehaviour{
         if(GameData.editMode){
             GameData.editMode = false;
             LoadChartFile(GameData.chart.chartFile);
+            ifChartPath.text = GameData.chart.chartFile;
             switch(GameData.difficulty){
                 case "EASY":
                     difficulty = 0; break;

@@ -462,12 +462,12 @@ public class HomeManager : MonoBehaviour
 
                     GameData.token = text;
                     GameData.player_name = player_name;
+                    yield return StartCoroutine(Check_Songs_and_News());
+                    verificationPanel.SetActive(false);
+                    mainUI.SetActive(true);
                 }
             }
         }
-        yield return StartCoroutine(Check_Songs_and_News());
-        verificationPanel.SetActive(false);
-        mainUI.SetActive(true);
     }
     IEnumerator Forgot_Password(string player_name)
     {

@@ -150,13 +150,21 @@ public class ChartMakerTests
     [Fact]
     public void TestPlayFromTheEditorComesBackToTheSameChartDifficultyAndMeasure()
     {
-        using (var game = NewChart())
+        using (var game = NewChart().Do("press M"))
         {
+            var songs = Path.Combine(game.Data, "Data/Songs/9.chart");
+            var other = Path.Combine(game.Data, "sub/other.chart");
+            Directory.CreateDirectory(Path.GetDirectoryName(other));
+            File.Move(songs, other);
+            game.Do("load ChartMakerScene", "set ifChartPath " + other, "call ChartMaker.CloseInitialPanel openChartFile", "call ChartMaker.DisplayInfoPanel False");
             game.Do("set dDifficulty 2", "call ChartMaker.CloseDialog", "press D", "press LeftShift+RightArrow", "press F", "call ChartMaker.TestPlay");
             Assert.True(GameData.editMode && GameData.debugMode && GameData.startMeasure == 1 && GameData.difficulty == "HARD");
             Assert.Single(Game.Find<GameDirector>().notesList);
             Game.FramesUntil<ChartMaker>(20);
             Assert.Equal(("2小節目(全2小節)", "1:2", 2), (Game.Text("tMeasure"), Game.Text("tMeasureCode"), Game.Object("dDifficulty").GetComponent<TMPro.TMP_Dropdown>().value));
+            Assert.Equal(other, Game.Text("ifChartPath"));
+            game.Do("press M");
+            Assert.True(Game.Text("tInfo") == other + "に上書き保存しました" && !File.Exists(songs));
         }
     }
 }

@@ -76,7 +76,11 @@ public class HomeTests
 
             game.Do("set ifPlayer_signup dave", "call HomeManager.OnClick createAccount", "wait 0.1");
             Assert.True(Game.Shows("verificationPanel") && !Game.Shows("sign_upPanel"));
-            game.Do($"set ifVerify {server.Code()}", "call HomeManager.OnClick verify", "wait 0.1");
+            var code = server.Code();
+            game.Do("set ifVerify 0" + code, "call HomeManager.OnClick verify", "wait 0.1");
+            Assert.Contains("認証に失敗", game.Log);
+            Assert.True(Game.Shows("verificationPanel") && !Game.Shows("mainUI") && GameData.token == "");
+            game.Do("set ifVerify " + code, "call HomeManager.OnClick verify", "wait 0.1");
             Assert.Contains("認証成功", game.Log);
             Assert.True(Game.Shows("mainUI") && !Game.Shows("verificationPanel") && GameData.token != "");
 
