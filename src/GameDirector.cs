@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Media;
 using UnityEngine;
@@ -148,9 +149,13 @@ public class GameDirector : MonoBehaviour
         while (!sr.EndOfStream)
         {
             string line = sr.ReadLine();
-            while (line.Contains("//"))
+            while (line != null && line.Contains("//"))
             {
                 line = sr.ReadLine();
+            }
+            if (line == null)
+            {
+                break;
             }
             // Moves the reader to the header line for the chosen difficulty and level. The note
             // data for that difficulty follows it.
@@ -168,7 +173,7 @@ public class GameDirector : MonoBehaviour
             {
                 Debug.Log("hello");
                 string line = sr.ReadLine();
-                while (line.Contains("//") || line.Contains("#"))
+                while (line != null && (line.Contains("//") || line.Contains("#")))
                 {
                     line = sr.ReadLine();
                 }
@@ -182,11 +187,11 @@ public class GameDirector : MonoBehaviour
 
             #region CHARTファイル読み込み
 
-            while (line.Contains("//"))
+            while (line != null && line.Contains("//"))
             {
                 line = sr.ReadLine();
             }
-            if (line == "#END")
+            if (line == null || line == "#END")
             {
                 break;
             }
@@ -194,22 +199,22 @@ public class GameDirector : MonoBehaviour
             {
                 if (line.Contains("#DELAY"))
                 {
-                    delay += float.Parse(line.Replace("#DELAY ", ""));
+                    delay += float.Parse(line.Replace("#DELAY ", ""), CultureInfo.InvariantCulture);
                 }
                 else if (line.Contains("#SCROLLTIME"))
                 {
-                    scrollTime = float.Parse(line.Replace("#SCROLLTIME ", ""));
+                    scrollTime = float.Parse(line.Replace("#SCROLLTIME ", ""), CultureInfo.InvariantCulture);
                 }
                 else if (line.Contains("#SCROLLSPEED"))
                 {
-                    scrollTime = 1 / float.Parse(line.Replace("#SCROLLSPEED ", ""));
+                    scrollTime = 1 / float.Parse(line.Replace("#SCROLLSPEED ", ""), CultureInfo.InvariantCulture);
                 }
                 else if (line.Contains("#BEAT"))
                 {
                     beat = int.Parse(line.Replace("#BEAT ", ""));
                 }
                 else if (line.Contains("#BPMCHANGE")){
-                    bpm = float.Parse(line.Replace("#BPMCHANGE ", ""));
+                    bpm = float.Parse(line.Replace("#BPMCHANGE ", ""), CultureInfo.InvariantCulture);
                 }
             }
             else
@@ -242,7 +247,7 @@ public class GameDirector : MonoBehaviour
                             if(measureTypeGateLine[j][0] == '3' && measureTypeGateLine[j].Contains("{") && measureTypeGateLine[j].Contains("}")){ //長押しのとき
                                 Note note1 = new Note();
                                 string strR = extract(measureTypeGateLine[j], "{}")[0];
-                                float beatNum = float.Parse(strR);
+                                float beatNum = float.Parse(strR, CultureInfo.InvariantCulture);
                                 note1.longBeatNum = beatNum;
                                 measureTypeGateLine[j] = measureTypeGateLine[j].Replace("{" + strR + "}", ""); //{strn}の削除
                                 string[] typeGate = measureTypeGateLine[j].Split(':');
@@ -283,7 +288,7 @@ public class GameDirector : MonoBehaviour
                                         for (; j3 + j2 < motionLines.Length; j3++){
                                             if(motionLines[j3 + j2] != ""){
                                                 string[] xyz = motionLines[j3 + j2].Split(';');
-                                                after = new Vector3(float.Parse(xyz[0]), float.Parse(xyz[1]), float.Parse(xyz[2]));
+                                                after = new Vector3(float.Parse(xyz[0], CultureInfo.InvariantCulture), float.Parse(xyz[1], CultureInfo.InvariantCulture), float.Parse(xyz[2], CultureInfo.InvariantCulture));
                                                 break;
                                             }
                                         }
@@ -292,7 +297,7 @@ public class GameDirector : MonoBehaviour
                                         tempmotionLines.Add(tempmotion);
                                     }else{
                                         string[] xyz = motionLines[j2].Split(';');
-                                        Vector3 tempmotion = new Vector3(float.Parse(xyz[0]), float.Parse(xyz[1]), float.Parse(xyz[2]));
+                                        Vector3 tempmotion = new Vector3(float.Parse(xyz[0], CultureInfo.InvariantCulture), float.Parse(xyz[1], CultureInfo.InvariantCulture), float.Parse(xyz[2], CultureInfo.InvariantCulture));
                                         temp = tempmotion;
                                         tempmotionLines.Add(tempmotion);
                                     }
@@ -386,7 +391,7 @@ public class GameDirector : MonoBehaviour
         nextNotes = GetNextNotes();
         // If the earliest launch has already passed, the start moves later so that launch happens
         // 1 s from now.
-        if (nextNotes[0].launchTime + initialNoteTime - AudioSettings.dspTime < 0){
+        if (nextNotes.Length > 0 && nextNotes[0].launchTime + initialNoteTime - AudioSettings.dspTime < 0){
             
             double add = -nextNotes[0].launchTime - initialNoteTime + AudioSettings.dspTime + 1;
             initialNoteTime += add;
@@ -443,8 +448,8 @@ public class GameDirector : MonoBehaviour
             if (!finished)
             {
                 // All notes that share the earliest launch time go out together. An empty result
-                // means every note has been launched.
-                if (nextNotes[0].launchTime + initialNoteTime - AudioSettings.dspTime <= 0)
+                // means every note has been launched (from the start, for a chart with no notes).
+                if (nextNotes.Length == 0 || nextNotes[0].launchTime + initialNoteTime - AudioSettings.dspTime <= 0)
                 {
                     for (int i = 0; i < nextNotes.Length; i++)
                     {

@@ -60,6 +60,8 @@ public class NoteJudgement : MonoBehaviour
                             // same bound that ends the bad window.
                             uimanager.Judgement(i, "miss");
                             gamedirector.UpdateScore("miss", "");
+                            if(notenum < gamedirector.notesList.Count - 1)
+                                notenum++;
                             gate_notenum[i]++;
                     }
                     //入力時
@@ -179,16 +181,16 @@ public class NoteJudgement : MonoBehaviour
             gate_notenum[x]++;
         //Buttonを押してからspaceを押した場合とそもそもspaceを押さなかった場合
         }else{
+            // Marked as judged while it waits, so the miss check in Update leaves it to this wait.
+            gamedirector.notes[x, gate_notenum[x]].judge = true;
             while(true){
-                // Counts the window in frame time. The wait can therefore run one frame past
-                // permission_time.
-                time += Time.deltaTime;
-
                 //spaceを押さずに時間が過ぎた場合
                 if(time > permission_time){
-                    // If Space does not come within the window, the note is capped at good.
-                    gamedirector.UpdateScore("good", gamedirector.notes[x, gate_notenum[x]].fast_or_late);
-                    uimanager.Judgement(x, "good");
+                    // If Space does not come within the window, the note is capped at good, so a bad
+                    // stays bad.
+                    if(judge != "bad") judge = "good";
+                    gamedirector.UpdateScore(judge, gamedirector.notes[x, gate_notenum[x]].fast_or_late);
+                    uimanager.Judgement(x, judge);
                     Destroy(gamedirector.notes[x, gate_notenum[x]].instance);
                     gamedirector.notes[x, gate_notenum[x]].judge = true;
                     if(notenum < gamedirector.notesList.Count - 1)
@@ -207,6 +209,9 @@ public class NoteJudgement : MonoBehaviour
                     break;
                 }
                 yield return null;
+                // Counts the window in frame time from the frame after the press. The wait can
+                // therefore run one frame past permission_time.
+                time += Time.deltaTime;
             }
         }
     }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 
@@ -38,8 +39,8 @@ public class SongSelectionManager : MonoBehaviour
                     }
                 }
 
-                // Splits on every ':', so only the text before a second ':' is kept in s[1].
-                string[] s = line.Split(':');
+                // Splits on the first ':' only, so a value such as a title keeps any ':' of its own.
+                string[] s = line.Split(new char[]{':'}, 2);
 
                 switch(s[0]){
                     case "ID":
@@ -78,11 +79,11 @@ public class SongSelectionManager : MonoBehaviour
                     break;
 
                     case "BPM":
-                    chart.bpm = float.Parse(s[1]);
+                    chart.bpm = float.Parse(s[1], CultureInfo.InvariantCulture);
                     break;
 
                     case "OFFSET":
-                    chart.offset = float.Parse(s[1]);
+                    chart.offset = float.Parse(s[1], CultureInfo.InvariantCulture);
                     break;
 
                     case "BEAT":
@@ -91,7 +92,7 @@ public class SongSelectionManager : MonoBehaviour
 
                     case "SONGVOL":
                     // The chart gives volume as a percent. 80 becomes 0.8.
-                    chart.songVol = float.Parse(s[1]) / 100.0f;
+                    chart.songVol = float.Parse(s[1], CultureInfo.InvariantCulture) / 100.0f;
                     break;
 
                     default:break;

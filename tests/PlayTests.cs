@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -26,8 +27,17 @@ public class PlayTests
         foreach (var k in keys) Input.SetKey(k, false);
     }
 
+    /// <summary>Runs the test under a culture that writes decimals with a comma.</summary>
+    static void DecimalComma(System.Action test)
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try { test(); }
+        finally { CultureInfo.CurrentCulture = culture; }
+    }
+
     [Fact]
-    public void SongListShowsTitlesLevelsAndJacketAndPlaysOnlyAChartThatExists()
+    public void SongListShowsTitlesLevelsAndJacketAndPlaysOnlyAChartThatExists() => DecimalComma(() =>
     {
         using (var game = new Game("SongSelectionScene"))
         {
@@ -42,7 +52,22 @@ public class PlayTests
             Assert.NotNull(Game.Find<SS_UImanager>());
             game.Do("call SS_UImanager.level_normal", "call SS_UImanager.play");
             Assert.NotNull(Game.Find<GameDirector>());
-            Assert.Equal(("NORMAL", "0.chart"), (GameData.difficulty, GameData.chart.chartFile));
+            Assert.Equal(("NORMAL", "0.chart", -0.64f, 0.8f), (GameData.difficulty, GameData.chart.chartFile, GameData.chart.offset, GameData.chart.songVol));
+        }
+    });
+
+    [Fact]
+    public void AChartWithNoNotesForTheDifficultyEndsAtTheResult()
+    {
+        using (var game = new Game("BPM_Counter"))
+        {
+            System.IO.File.WriteAllText(System.IO.Path.Combine(game.Data, "Data/Songs/8.chart"), "ID:8\nTITLE:Empty\nBPM:120\nOFFSET:0\nBEAT:4\n\nDIFFICULTY:HARD,2\n#START\n#END\n");
+            game.Do("load SongSelectionScene");
+            int bar = Game.Find<SongSelectionManager>().charts.FindIndex(c => c.songID == "8");
+            game.Do(System.FormattableString.Invariant($"click 0 {4.5 - 1.5 * bar}"), "call SS_UImanager.level_hard", "call SS_UImanager.play");
+            Game.FramesUntil<ResultManager>(5);
+            Assert.DoesNotContain("Exception", game.Log);
+            Assert.Equal(("FAILED", "< HARD:>Empty"), (Game.Text("ResultUI"), Game.Text("TitleUI")));
         }
     }
 
@@ -94,7 +119,7 @@ public class PlayTests
     }
 
     [Fact]
-    public void ChartDirectivesChangeTheNoteTimesAndScroll()
+    public void ChartDirectivesChangeTheNoteTimesAndScroll() => DecimalComma(() =>
     {
         using (var game = new Game("ChartMaker_Home"))
         {
@@ -107,7 +132,7 @@ public class PlayTests
             Assert.Equal(new[] { 1f, 1, 1, 2 }, notes.Select(n => n.scrollTime));
             Assert.Equal(new[] { 5, 5.5, 6, 6.5 }, notes[3].longNoteTimes);
         }
-    }
+    });
 
     [Fact]
     public void JudgingWindowsGNoteCapLongNoteTicksAndLaneLights()
@@ -144,6 +169,28 @@ public class PlayTests
             Game.FramesUntil<ResultManager>(30);
             Assert.Equal((6, 1, 2, 1, 7, 2, 1), (GameData.perfectCount, GameData.greatCount, GameData.goodCount, GameData.badCount, GameData.missCount, GameData.fastCount, GameData.lateCount));
             Assert.Equal(798 * 1000000 / 1700, GameData.score);
+        }
+    }
+
+    [Fact]
+    public void SimultaneousNotesTakeSpaceInTheNextFrameAndKeepABadAsBad()
+    {
+        using (var game = new Game("ChartMaker_Home"))
+        {
+            var chart = System.IO.Path.Combine(game.Data, "simultaneous.chart");
+            System.IO.File.WriteAllText(chart, "ID:8\nWAVE:" + System.IO.Path.Combine(game.Data, "Data/Songs/0.wav") + "\nBPM:120\nOFFSET:0\nBEAT:4\n" +
+                "DIFFICULTY:HARD,3\n#START\n2:1,2:2,2:2,0\n#END\n");
+            game.Do("set ifChartPath " + chart, "call ChartMaker_HomeManager.TestPlay HARD");
+            var director = Game.Find<GameDirector>();
+            double at(int i) => director.initialNoteTime + director.notesList[i].time;
+            Press(at(0), KeyCode.D);
+            Press(0, KeyCode.Space);
+            Press(at(1) + 0.115, KeyCode.F);
+            Game.Frames(0.1);
+            Press(at(2), KeyCode.F, KeyCode.Space);
+            Game.FramesUntil<ChartMaker_HomeManager>(20);
+            Assert.DoesNotContain("Exception", game.Log);
+            Assert.Equal((2, 0, 1, 0), (GameData.perfectCount, GameData.goodCount, GameData.badCount, GameData.missCount));
         }
     }
 
