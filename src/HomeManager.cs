@@ -317,6 +317,9 @@ public class HomeManager : MonoBehaviour
                                     Debug.Log(((comp + www2.downloadProgress)/complete*100).ToString("F2") + "%完了");
                                     yield return null;
                                 }
+                                // On a failed file the chart goes and the check ends before last_check_date
+                                // moves on, so the song is fetched again the next time.
+                                if (www2.result != UnityWebRequest.Result.Success) { Debug.Log(www2.error); File.Delete(Application.dataPath + "/Data/Songs/" + songData.id + ".chart"); yield break; }
                                 comp+=1;
                             }
                             using (UnityWebRequest www2 = UnityWebRequest.Get(songData.wav))
@@ -328,6 +331,7 @@ public class HomeManager : MonoBehaviour
                                     Debug.Log(((comp + www2.downloadProgress * 100)/complete*100).ToString("F2") + "%完了");
                                     yield return null;
                                 }
+                                if (www2.result != UnityWebRequest.Result.Success) { Debug.Log(www2.error); File.Delete(Application.dataPath + "/Data/Songs/" + songData.id + ".chart"); yield break; }
                                 comp+=100;
                             }
                             using (UnityWebRequest www2 = UnityWebRequest.Get(songData.image))
@@ -339,6 +343,7 @@ public class HomeManager : MonoBehaviour
                                     Debug.Log(((comp + www2.downloadProgress * 10)/complete*100).ToString("F2") + "%完了");
                                     yield return null;
                                 }
+                                if (www2.result != UnityWebRequest.Result.Success) { Debug.Log(www2.error); File.Delete(Application.dataPath + "/Data/Songs/" + songData.id + ".chart"); yield break; }
                                 comp+=10;
                                 Debug.Log("新曲のダウンロードが完了");
                             }

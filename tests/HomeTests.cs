@@ -153,12 +153,21 @@ public class HomeTests
             File.WriteAllText(Path.Combine(server.Songs, "5.chart"), "ID:5\nTITLE:Island Night\n");
             File.Copy(Path.Combine(songs, "0.wav"), Path.Combine(server.Songs, "5.wav"));
             File.Copy(Path.Combine(songs, "NoImage.png"), Path.Combine(server.Songs, "5.png"));
+            File.WriteAllText(Path.Combine(server.Songs, "6.chart"), "ID:6\nTITLE:No Jacket Yet\n");
+            File.Copy(Path.Combine(songs, "0.wav"), Path.Combine(server.Songs, "6.wav"));
             File.WriteAllText(Path.Combine(server.Songs, "news.json"), "[{\"date\":\"2026/01/02 03:04:05\",\"title\":\"Hello\",\"text\":\"A new song\"}]");
             server.Account("hana", "pw");
             SignIn(game, "hana", "pw");
             Assert.Contains("既にダウンロード済み", game.Log);
             Assert.Contains("新曲のダウンロードが完了", game.Log);
-            foreach (var file in new[] { "5.chart", "5.wav", "5.png" })
+            Assert.Contains("HTTP/1.1 404", game.Log);
+            Assert.False(File.Exists(Path.Combine(game.Data, "Data/Songs/6.chart")));
+            Assert.DoesNotContain("新しいお知らせを確認中", game.Log);
+
+            File.Copy(Path.Combine(songs, "NoImage.png"), Path.Combine(server.Songs, "6.png"));
+            GameData.Clear();
+            game.Do("load HomeScene", "wait 0.1");
+            foreach (var file in new[] { "5.chart", "5.wav", "5.png", "6.chart", "6.png" })
                 Assert.Equal(File.ReadAllBytes(Path.Combine(server.Songs, file)), File.ReadAllBytes(Path.Combine(game.Data, "Data/Songs", file)));
             Assert.Contains("Hello(2026/01/02 03:04:05)\nA new song", game.Log);
             Assert.True(DateTime.Now - DateTime.Parse(SaveDataManager.saveData.last_check_date) < TimeSpan.FromMinutes(1));
