@@ -23,6 +23,8 @@ public class StoryController : MonoBehaviour
 
     public TextMeshProUGUI text;
 
+    private Task typing = Task.CompletedTask; // the line being typed
+
     // Start is called before the first frame update
     void Start(){
 
@@ -37,11 +39,12 @@ public class StoryController : MonoBehaviour
                 }
             }
         }catch(Exception e){
-            Console.WriteLine(e.Message);
+            Debug.Log(e.Message);
         }
     }
     // Update is called once per frame
     void Update(){
+        if(!typing.IsCompleted) return;
         if(storyLineNum == storyAl.Count && Input.GetKeyDown(KeyCode.Space)){
             text.text = "完";
             return;
@@ -50,9 +53,8 @@ public class StoryController : MonoBehaviour
 
         if(Input.GetKeyDown(KeyCode.Space)){
             
-            // Not awaited, so a quick second press starts another typing run alongside the
-            // unfinished one.
-            CreateScript(storyAl[storyLineNum]);
+            // Not awaited: Update skips the presses that come while this line is still typed.
+            typing = CreateScript(storyAl[storyLineNum]);
             
             storyLineNum++;
         }

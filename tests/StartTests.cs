@@ -34,6 +34,7 @@ public class StartTests
         {
             game.Do("press Space", "wait 0.3");
             Assert.True(Game.Text("text").Length < lines[0].Length, "typed at 50 ms a character");
+            game.Do("press Space");
             foreach (var line in lines)
             {
                 if (line != lines[0]) game.Do("press Space");
