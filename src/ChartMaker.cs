@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System;
 using System.IO;
+using System.Globalization;
+using static System.FormattableString;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
@@ -47,7 +49,7 @@ public class ChartMaker: MonoBehaviour{
                     }
                     else if (j.type == 3)
                     {
-                        t.Add($"{j.type}{{{j.longBeat}}}:{j.gate + 1}");
+                        t.Add(Invariant($"{j.type}{{{j.longBeat}}}:{j.gate + 1}"));
                     }
                 }
                 // The join sits inside the loop, so str always reflects every step added so far;
@@ -573,9 +575,9 @@ public class ChartMaker: MonoBehaviour{
         if(chart.wav != ""){
             str = str + "WAVE" + ":" + chart.wav + "\n";
         }
-        str = str + $"BPM:{chart.bpm}\n";
-        str = str + $"SONGVOL:{chart.songVol}\n";
-        str = str + $"OFFSET:{chart.offset}\n";
+        str = str + Invariant($"BPM:{chart.bpm}\n");
+        str = str + Invariant($"SONGVOL:{chart.songVol}\n");
+        str = str + Invariant($"OFFSET:{chart.offset}\n");
         str = str + $"BEAT:{chart.beat}\n\n";
 
         for(int i = 0; i < 3; i++){
@@ -588,26 +590,26 @@ public class ChartMaker: MonoBehaviour{
                 str = str + $"DIFFICULTY:{strDifficulties[i]},{chart.level[i]}\n";
                 str = str + "#START\n";
                 if(measures[i][0].scrollSpeed != 1){
-                    str = str + $"#SCROLLSPEED {measures[i][0].scrollSpeed}\n";
+                    str = str + Invariant($"#SCROLLSPEED {measures[i][0].scrollSpeed}\n");
                 }
                 // Measure 0's settings are compared with the header values; later measures are
                 // compared with the previous measure, so only changes are written.
                 if(measures[i][0].bpm != chart.bpm){
-                    str = str + $"#BPMCHANGE {measures[i][0].bpm}\n";
+                    str = str + Invariant($"#BPMCHANGE {measures[i][0].bpm}\n");
                 }
                 if(measures[i][0].beat != chart.beat){ //(今のところ)#BEATは必要ならつける
                     str = str + $"#BEAT {measures[i][0].beat}\n";
                 }
                 if(measures[i][0].delay != 0){
-                    str = str + $"#DELAY {measures[i][0].delay}\n";
+                    str = str + Invariant($"#DELAY {measures[i][0].delay}\n");
                 }
                 str = str + measures[i][0].ToString() + "\n";
                 for(int j = 1; j < measures[i].Count; j++){
                     if(measures[i][j].scrollSpeed != measures[i][j-1].scrollSpeed){
-                        str = str + $"#SCROLLSPEED {measures[i][j].scrollSpeed}\n";
+                        str = str + Invariant($"#SCROLLSPEED {measures[i][j].scrollSpeed}\n");
                     }
                     if(measures[i][j].bpm != measures[i][j-1].bpm){
-                        str = str + $"#BPMCHANGE {measures[i][j].bpm}\n";
+                        str = str + Invariant($"#BPMCHANGE {measures[i][j].bpm}\n");
                     }
                     if(measures[i][j].beat != measures[i][j-1].beat){
                         str = str + $"#BEAT {measures[i][j].beat}\n";
@@ -615,7 +617,7 @@ public class ChartMaker: MonoBehaviour{
                     // Delay is written for each measure where it is nonzero, not only when it
                     // changes, because the loader resets delay to 0 after every measure.
                     if(measures[i][j].delay != 0){
-                        str = str + $"#DELAY {measures[i][j].delay}\n";
+                        str = str + Invariant($"#DELAY {measures[i][j].delay}\n");
                     }
 
                     str = str + measures[i][j].ToString() + "\n";
@@ -626,8 +628,8 @@ public class ChartMaker: MonoBehaviour{
         }
 
         string dirPath = "", fileName = "";
-        // A new chart goes next to the wav file, named after the song ID, else the wav name, else
-        // "NewChart".
+        // A new chart goes next to the wav file (in the working directory when the wav path has no
+        // folder or is empty), named after the song ID, else the wav name, else "NewChart".
         if(ifChartPath.text == ""){ //新しく譜面を作るとき
             if(chart.wav != ""){
                 dirPath = Path.GetDirectoryName(chart.wav); //wavファイルと同じ場所に譜面を置く。
@@ -648,15 +650,15 @@ public class ChartMaker: MonoBehaviour{
         
 
         // The writer overwrites any existing file at this path.
-        StreamWriter w1 = new StreamWriter(dirPath + "/" + fileName + ".chart");
+        StreamWriter w1 = new StreamWriter(Path.Combine(dirPath, fileName + ".chart"));
         w1.WriteLine(str);
         w1.Close();
 
-        Debug.Log(Path.GetFullPath(dirPath + "/" + fileName + ".chart") + "に上書き保存しました");
-        Notify(Path.GetFullPath(dirPath + "/" + fileName + ".chart") + "に上書き保存しました");
+        Debug.Log(Path.GetFullPath(Path.Combine(dirPath, fileName + ".chart")) + "に上書き保存しました");
+        Notify(Path.GetFullPath(Path.Combine(dirPath, fileName + ".chart")) + "に上書き保存しました");
 
         // Stores the full path so later saves go to the same file.
-        ifChartPath.text = Path.GetFullPath(dirPath + "/" + fileName + ".chart"); //新しく作ったらパスが格納される
+        ifChartPath.text = Path.GetFullPath(Path.Combine(dirPath, fileName + ".chart")); //新しく作ったらパスが格納される
 
         
     }
@@ -928,11 +930,14 @@ public class ChartMaker: MonoBehaviour{
             while(!sr.EndOfStream){
                 string str = sr.ReadLine();
                 // Lines containing "//" anywhere are skipped whole. At end of stream ReadLine
-                // returns null and the next check throws.
-                while(str.Contains("//")){
+                // returns null, which ends the file.
+                while(str != null && str.Contains("//")){
                     str = sr.ReadLine();
                 }
-                string[] str2 = str.Split(':');
+                if(str == null){
+                    break;
+                }
+                string[] str2 = str.Split(new char[]{':'}, 2);
 
                 switch(str2[0]){
                     case "ID":
@@ -951,20 +956,19 @@ public class ChartMaker: MonoBehaviour{
                         chart.illustrator = str2[1];
                     break;
                     case "BPM":
-                        chart.bpm = float.Parse(str2[1]);
+                        chart.bpm = float.Parse(str2[1], CultureInfo.InvariantCulture);
                     break;
                     case "OFFSET":
-                        chart.offset = float.Parse(str2[1]);
+                        chart.offset = float.Parse(str2[1], CultureInfo.InvariantCulture);
                     break;
                     case "BEAT":
                         chart.beat = int.Parse(str2[1]);
                     break;
                     case "SONGVOL":
-                        chart.songVol = float.Parse(str2[1]);
+                        chart.songVol = float.Parse(str2[1], CultureInfo.InvariantCulture);
                     break;
                     case "WAVE":
-                        // Replace keeps colons in the path, which Split would cut, such as a drive
-                        // letter.
+                        // Replace keeps colons in the path, such as a drive letter.
                         chart.wav = str.Replace("WAVE:", "");
                     break;
                     case "DIFFICULTY":
@@ -978,10 +982,10 @@ public class ChartMaker: MonoBehaviour{
                                 float delay = 0;
                                 while(!sr.EndOfStream){ //#START タグ
                                     str = sr.ReadLine();
-                                    while(str.Contains("//")){
+                                    while(str != null && str.Contains("//")){
                                         str = sr.ReadLine();
                                     }
-                                    if(str == "#END"){ //譜面終了
+                                    if(str == null || str == "#END"){ //譜面終了
                                         break;
                                     }
                                     if(!str.Contains("#")){ //#next_tag → != #
@@ -1015,7 +1019,7 @@ public class ChartMaker: MonoBehaviour{
                                                     ChartNote note = new ChartNote();
                                                     if(ss2[k][0] == '3' && ss2[k].Contains("{") && ss2[k].Contains("}")){ //ロングノーツ
                                                         string longbeat = extract(ss2[k], "{}")[0];
-                                                        float b = float.Parse(longbeat);
+                                                        float b = float.Parse(longbeat, CultureInfo.InvariantCulture);
                                                         ss2[k] = ss2[k].Replace("{" + longbeat + "}", "");
                                                         string[] ss3 = ss2[k].Split(':');
 
@@ -1049,15 +1053,15 @@ public class ChartMaker: MonoBehaviour{
                                     }else{ // # next_tag = #ここで次の小節以降に引き継ぐ設定値を入力
                                         if(str.Contains("#SCROLLTIME")){
                                             // SCROLLTIME is stored as its reciprocal speed.
-                                            scrollSpeed = 1 / float.Parse(str.Replace("#SCROLLTIME ", ""));
+                                            scrollSpeed = 1 / float.Parse(str.Replace("#SCROLLTIME ", ""), CultureInfo.InvariantCulture);
                                         }else if(str.Contains("#SCROLLSPEED")){
-                                            scrollSpeed = float.Parse(str.Replace("#SCROLLSPEED ", ""));
+                                            scrollSpeed = float.Parse(str.Replace("#SCROLLSPEED ", ""), CultureInfo.InvariantCulture);
                                         }else if(str.Contains("#BEAT")){
                                             beat = int.Parse(str.Replace("#BEAT ", ""));
                                         }else if(str.Contains("#BPMCHANGE")){
-                                            time = float.Parse(str.Replace("#BPMCHANGE ", ""));
+                                            time = float.Parse(str.Replace("#BPMCHANGE ", ""), CultureInfo.InvariantCulture);
                                         }else if(str.Contains("#DELAY")){
-                                            delay = float.Parse(str.Replace("#DELAY ", ""));
+                                            delay = float.Parse(str.Replace("#DELAY ", ""), CultureInfo.InvariantCulture);
                                         }
                                     }
                                     
@@ -1096,10 +1100,13 @@ public class ChartMaker: MonoBehaviour{
         StreamReader sr = new StreamReader(path);
         while(!sr.EndOfStream){
             string str = sr.ReadLine();
-            while(str.Contains("//")){
+            while(str != null && str.Contains("//")){
                 str = sr.ReadLine();
             }
-            string[] str2 = str.Split(':');
+            if(str == null){
+                break;
+            }
+            string[] str2 = str.Split(new char[]{':'}, 2);
 
             switch(str2[0]){
                 case "ID":
@@ -1118,16 +1125,16 @@ public class ChartMaker: MonoBehaviour{
                     chart.illustrator = str2[1];
                 break;
                 case "BPM":
-                    chart.bpm = float.Parse(str2[1]);
+                    chart.bpm = float.Parse(str2[1], CultureInfo.InvariantCulture);
                 break;
                 case "OFFSET":
-                    chart.offset = float.Parse(str2[1]);
+                    chart.offset = float.Parse(str2[1], CultureInfo.InvariantCulture);
                 break;
                 case "BEAT":
                     chart.beat = int.Parse(str2[1]);
                 break;
                 case "SONGVOL":
-                    chart.songVol = float.Parse(str2[1]);
+                    chart.songVol = float.Parse(str2[1], CultureInfo.InvariantCulture);
                 break;
                 case "WAVE":
                     chart.wav = str.Replace("WAVE:", "");
@@ -1143,10 +1150,10 @@ public class ChartMaker: MonoBehaviour{
                             float delay = 0;
                             while(!sr.EndOfStream){ //#START タグ
                                 str = sr.ReadLine();
-                                while(str.Contains("//")){
+                                while(str != null && str.Contains("//")){
                                     str = sr.ReadLine();
                                 }
-                                if(str == "#END"){ //譜面終了
+                                if(str == null || str == "#END"){ //譜面終了
                                     break;
                                 }
                                 if(!str.Contains("#")){ //#next_tag → != #
@@ -1178,7 +1185,7 @@ public class ChartMaker: MonoBehaviour{
                                                 ChartNote note = new ChartNote();
                                                 if(ss2[k][0] == '3' && ss2[k].Contains("{") && ss2[k].Contains("}")){ //ロングノーツ
                                                     string longbeat = extract(ss2[k], "{}")[0];
-                                                    float b = float.Parse(longbeat);
+                                                    float b = float.Parse(longbeat, CultureInfo.InvariantCulture);
                                                     ss2[k] = ss2[k].Replace("{" + longbeat + "}", "");
                                                     string[] ss3 = ss2[k].Split(':');
 
@@ -1218,15 +1225,15 @@ public class ChartMaker: MonoBehaviour{
                                     
                                 }else{ // # next_tag = #ここで次の小節以降に引き継ぐ設定値を入力
                                     if(str.Contains("#SCROLLTIME")){
-                                        speed = 1 / float.Parse(str.Replace("#SCROLLTIME ", ""));
+                                        speed = 1 / float.Parse(str.Replace("#SCROLLTIME ", ""), CultureInfo.InvariantCulture);
                                     }else if(str.Contains("#SCROLLSPEED")){
-                                        speed = float.Parse(str.Replace("#SCROLLSPEED ", ""));
+                                        speed = float.Parse(str.Replace("#SCROLLSPEED ", ""), CultureInfo.InvariantCulture);
                                     }else if(str.Contains("#BEAT")){
                                         beat = int.Parse(str.Replace("#BEAT ", ""));
                                     }else if(str.Contains("#BPMCHANGE")){
-                                        bpm = float.Parse(str.Replace("#BPMCHANGE ", ""));
+                                        bpm = float.Parse(str.Replace("#BPMCHANGE ", ""), CultureInfo.InvariantCulture);
                                     }else if(str.Contains("#DELAY")){
-                                        delay = float.Parse(str.Replace("#DELAY ", ""));
+                                        delay = float.Parse(str.Replace("#DELAY ", ""), CultureInfo.InvariantCulture);
                                     }
                                 }
                                 
@@ -1330,7 +1337,8 @@ public class ChartMaker: MonoBehaviour{
 
     public void CloseDialog(){
         dialogPanel.SetActive(false);
-        editMode = true;
+        // Editing comes back only if no panel that stops it is still open behind the dialog.
+        editMode = !infoPanel.activeSelf && !initialPanel.activeSelf;
     }
 
     void Notify(string text){ //下部のInfo欄に変更を通知する

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -48,9 +49,12 @@ public class ChartMaker_HomeManager : MonoBehaviour
             while(!sr.EndOfStream){
                 string line = sr.ReadLine();
                 // Comment lines are skipped whole. A line that holds "//" anywhere is dropped,
-                // even after data. Reaching the end of the file here yields null.
-                while(line.Contains("//")){
+                // even after data. Reaching the end of the file here yields null and ends the header.
+                while(line != null && line.Contains("//")){
                     line = sr.ReadLine();
+                }
+                if(line == null){
+                    break;
                 }
                 // Everything from #START to #END is note data. It is skipped here so that note
                 // lines are not read as header keys.
@@ -62,7 +66,7 @@ public class ChartMaker_HomeManager : MonoBehaviour
                         }
                     }
                 }
-                string[] data = line.Split(':');
+                string[] data = line.Split(new char[]{':'}, 2);
                 switch (data[0]){
                 case "ID":
                     testChart.songID = data[1];
@@ -90,22 +94,22 @@ public class ChartMaker_HomeManager : MonoBehaviour
                     }
                     break;
                 case "BPM":
-                    testChart.bpm = float.Parse(data[1]);
+                    testChart.bpm = float.Parse(data[1], CultureInfo.InvariantCulture);
                     break;
                 case "OFFSET":
-                    testChart.offset = float.Parse(data[1]);
+                    testChart.offset = float.Parse(data[1], CultureInfo.InvariantCulture);
                     break;
                 case "BEAT":
                     testChart.beat = int.Parse(data[1]);
                     break;
                 case "WAVE":
-                    // Takes the whole remainder instead of data[1], because the path may contain
-                    // ':' (for example a drive letter).
+                    // Takes the whole remainder, with any ':' in the path (for example a drive
+                    // letter).
                     testChart.wav = line.Replace("WAVE:", "");
                     break;
                 case "SONGVOL":
                     // The file stores volume as a percentage: 80 gives 0.8.
-                    testChart.songVol = float.Parse(data[1]) / 100;
+                    testChart.songVol = float.Parse(data[1], CultureInfo.InvariantCulture) / 100;
                     break;
                 case "UNLOCK":
                     testChart.unlock = data[1];

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -10,7 +11,7 @@ public class ChartMakerTests
     static Game NewChart(string wav = null)
     {
         var game = new Game("ChartMakerScene");
-        return game.Do("call ChartMaker.CloseInitialPanel newChart", "set ifID 9", "set ifTitle Nine", "set ifBPM_InfoPanel 120", "set ifVol 80",
+        return game.Do("call ChartMaker.CloseInitialPanel newChart", "set ifID 9", "set ifTitle Re:Nine", "set ifBPM_InfoPanel 120", "set ifVol 80",
             "set ifOffset 0", "set ifBeat_InfoPanel 4", "set ifWav " + (wav ?? Wav(game)), "call ChartMaker.DisplayInfoPanel False");
     }
 
@@ -32,7 +33,7 @@ public class ChartMakerTests
             Assert.NotNull(Game.Find<ChartMaker_HomeManager>());
 
             var chart = Path.Combine(game.Data, "test.chart");
-            File.WriteAllText(chart, "WAVE:" + Wav(game) + "\n" + game.Read("Data/Songs/0.chart"));
+            File.WriteAllText(chart, "WAVE:" + Wav(game) + "\n" + game.Read("Data/Songs/0.chart") + "// the end\n");
             game.Do("set ifChartPath " + chart, "call ChartMaker_HomeManager.TestPlay NORMAL");
             Assert.Equal(15, Game.Find<GameDirector>().notesList.Count);
             Assert.True(GameData.testPlay && GameData.chart.songTitle == "トロピカル無職" && GameData.chart.level[1] == 8 && GameData.chart.songVol == 0.8f);
@@ -53,6 +54,9 @@ public class ChartMakerTests
             game.Do("set ifBeat_InfoPanel 4", "call ChartMaker.DisplayInfoPanel False");
             Assert.True(Game.Shows("mainUI") && !Game.Shows("infoPanel") && Game.Find<ChartMaker>().editMode);
             Assert.Equal(("1小節目(全1小節)", "120", "4"), (Game.Text("tMeasure"), Game.Text("ifBPM"), Game.Text("ifBeat")));
+            Environment.CurrentDirectory = game.Data;
+            game.Do("press D", "press M");
+            Assert.True(File.Exists(Path.Combine(game.Data, "NewChart.chart")), "a chart with no wav is saved in the working directory");
         }
     }
 
@@ -95,12 +99,12 @@ public class ChartMakerTests
             var path = Path.Combine(game.Data, "Data/Songs/9.chart");
             Assert.Equal(path + "に上書き保存しました", Game.Text("tInfo"));
             var saved = File.ReadAllText(path);
-            Assert.Equal("ID:9\nTITLE:Nine\nWAVE:" + Wav(game) + "\nBPM:120\nSONGVOL:80\nOFFSET:0\nBEAT:4\n\n" +
+            Assert.Equal("ID:9\nTITLE:Re:Nine\nWAVE:" + Wav(game) + "\nBPM:120\nSONGVOL:80\nOFFSET:0\nBEAT:4\n\n" +
                 "DIFFICULTY:EASY,7\n#START\n0,1:4,0,0\n#SCROLLSPEED 2\n#BPMCHANGE 150\n#BEAT 3\n#DELAY 0.5\n1:5,0,0,0\n#END\n\n" +
                 "DIFFICULTY:NORMAL,0\n#START\n1:8\n#END\n\n\n", saved);
 
             game.Do("load ChartMakerScene", "set ifChartPath " + path, "call ChartMaker.CloseInitialPanel openChartFile");
-            Assert.True(Game.Shows("infoPanel") && Game.Text("ifTitle") == "Nine");
+            Assert.True(Game.Shows("infoPanel") && Game.Text("ifTitle") == "Re:Nine");
             game.Do("call ChartMaker.DisplayInfoPanel False", "press M");
             Assert.Equal(saved, File.ReadAllText(path));
         }
@@ -122,6 +126,8 @@ public class ChartMakerTests
 
             game.Do("load ChartMakerScene", "set ifChartPath " + bad, "call ChartMaker.CloseInitialPanel openChartFile");
             Assert.True(Game.Shows("dialogPanel") && Game.Shows("initialPanel"));
+            game.Do("call ChartMaker.CloseDialog", "press D");
+            Assert.Equal("", Game.Text("tMeasureCode"));
             game.Do("set ifChartPath " + Path.Combine(game.Data, "Data/Songs/0.chart"), "call ChartMaker.ReLoadChartFile");
             Assert.Equal(("トロピカル無職", Path.Combine(game.Data, "Data/Songs/0.chart") + "を読み込みました。"), (Game.Text("ifTitle"), Game.Text("tInfo")));
         }
