@@ -27,6 +27,16 @@ public class PlayTests
         foreach (var k in keys) Input.SetKey(k, false);
     }
 
+    /// <summary>Test-plays, from the editor's home, a HARD chart of the sample wav with these note lines.</summary>
+    static GameDirector TestPlayHard(Game game, string lines)
+    {
+        var chart = System.IO.Path.Combine(game.Data, "test.chart");
+        System.IO.File.WriteAllText(chart, "ID:8\nWAVE:" + System.IO.Path.Combine(game.Data, "Data/Songs/0.wav") + "\nBPM:120\nOFFSET:0\nBEAT:4\n" +
+            "DIFFICULTY:HARD,3\n#START\n" + lines + "#END\n");
+        game.Do("set ifChartPath " + chart, "call ChartMaker_HomeManager.TestPlay HARD");
+        return Game.Find<GameDirector>();
+    }
+
     /// <summary>Runs the test under a culture that writes decimals with a comma.</summary>
     static void DecimalComma(System.Action test)
     {
@@ -123,11 +133,7 @@ public class PlayTests
     {
         using (var game = new Game("ChartMaker_Home"))
         {
-            var chart = System.IO.Path.Combine(game.Data, "directives.chart");
-            System.IO.File.WriteAllText(chart, "ID:8\nWAVE:" + System.IO.Path.Combine(game.Data, "Data/Songs/0.wav") + "\nBPM:120\nOFFSET:0\nBEAT:4\n" +
-                "DIFFICULTY:HARD,3\n#START\n1:1\n#BPMCHANGE 60\n#BEAT 2\n1:2,1:3\n#DELAY 0.5\n#SCROLLTIME 2\n3{3}:4\n#END\n");
-            game.Do("set ifChartPath " + chart, "call ChartMaker_HomeManager.TestPlay HARD");
-            var notes = Game.Find<GameDirector>().notesList;
+            var notes = TestPlayHard(game, "1:1\n#BPMCHANGE 60\n#BEAT 2\n1:2,1:3\n#DELAY 0.5\n#SCROLLTIME 2\n3{3}:4\n").notesList;
             Assert.Equal(new[] { 0, 2, 3, 4.5 }, notes.Select(n => n.time));
             Assert.Equal(new[] { 1f, 1, 1, 2 }, notes.Select(n => n.scrollTime));
             Assert.Equal(new[] { 5, 5.5, 6, 6.5 }, notes[3].longNoteTimes);
@@ -177,11 +183,7 @@ public class PlayTests
     {
         using (var game = new Game("ChartMaker_Home"))
         {
-            var chart = System.IO.Path.Combine(game.Data, "simultaneous.chart");
-            System.IO.File.WriteAllText(chart, "ID:8\nWAVE:" + System.IO.Path.Combine(game.Data, "Data/Songs/0.wav") + "\nBPM:120\nOFFSET:0\nBEAT:4\n" +
-                "DIFFICULTY:HARD,3\n#START\n2:1,2:2,2:2,0\n#END\n");
-            game.Do("set ifChartPath " + chart, "call ChartMaker_HomeManager.TestPlay HARD");
-            var director = Game.Find<GameDirector>();
+            var director = TestPlayHard(game, "2:1,2:2,2:2,0\n");
             double at(int i) => director.initialNoteTime + director.notesList[i].time;
             Press(at(0), KeyCode.D);
             Press(0, KeyCode.Space);
