@@ -114,7 +114,7 @@ public class ChartMaker: MonoBehaviour{
     public GameObject chartArea;
     public GameObject dialogPanel;
     List<GameObject> lines = new List<GameObject>();
-    List<GameObject> presentMakers = new List<GameObject>();
+    List<GameObject> presentMarkers = new List<GameObject>();
     List<GameObject> Markers = new List<GameObject>();
     
     public TMP_InputField ifLPB;
@@ -650,9 +650,9 @@ public class ChartMaker: MonoBehaviour{
         
 
         // The writer overwrites any existing file at this path.
-        StreamWriter w1 = new StreamWriter(Path.Combine(dirPath, fileName + ".chart"));
-        w1.WriteLine(str);
-        w1.Close();
+        StreamWriter writer = new StreamWriter(Path.Combine(dirPath, fileName + ".chart"));
+        writer.WriteLine(str);
+        writer.Close();
 
         Debug.Log(Path.GetFullPath(Path.Combine(dirPath, fileName + ".chart")) + "に上書き保存しました");
         Notify(Path.GetFullPath(Path.Combine(dirPath, fileName + ".chart")) + "に上書き保存しました");
@@ -975,7 +975,7 @@ public class ChartMaker: MonoBehaviour{
                         string[] str3 = str2[1].Split(',');
                         for(int i = 0; i < 3; i++){
                             if(str3[0] == strDifficulties[i]){
-                                float time = chart.bpm; //ノーツ記載のリセットするもの
+                                float bpm = chart.bpm; //ノーツ記載のリセットするもの
                                 int beat = chart.beat;
                                 float scrollSpeed = 1;
                                 chart.level[i] = int.Parse(str3[1]);
@@ -992,7 +992,7 @@ public class ChartMaker: MonoBehaviour{
                                         Measure measure = new Measure();
                                         
                                         measure.beat = beat;
-                                        measure.bpm = time;
+                                        measure.bpm = bpm;
                                         measure.scrollSpeed = scrollSpeed;
                                         measure.delay = delay;
 
@@ -1059,7 +1059,7 @@ public class ChartMaker: MonoBehaviour{
                                         }else if(str.Contains("#BEAT")){
                                             beat = int.Parse(str.Replace("#BEAT ", ""));
                                         }else if(str.Contains("#BPMCHANGE")){
-                                            time = float.Parse(str.Replace("#BPMCHANGE ", ""), CultureInfo.InvariantCulture);
+                                            bpm = float.Parse(str.Replace("#BPMCHANGE ", ""), CultureInfo.InvariantCulture);
                                         }else if(str.Contains("#DELAY")){
                                             delay = float.Parse(str.Replace("#DELAY ", ""), CultureInfo.InvariantCulture);
                                         }

@@ -67,7 +67,7 @@ public class GameDirector : MonoBehaviour
     public bool play;
     public bool finished;
     private List<Note> notesList_notLaunched = new List<Note>();
-    int noteCouonter2;
+    int noteCounter;
     
     // Start is called before the first frame update
     void Start()
@@ -221,8 +221,8 @@ public class GameDirector : MonoBehaviour
             {
                 // One measure lasts 60/bpm*beat seconds: at 120 BPM in 4 beats that is 2 s. A
                 // measure line's comma entries split it evenly, so 4 entries are 0.5 s apart.
-                float time1 = 60 / bpm * beat; //1小節の時間
-                float subDelay1 = 0;
+                float measureTime = 60 / bpm * beat; //1小節の時間
+                float subDelay = 0;
                 // Commas inside {} are changed to ';' first. The split on ',' below then cuts only
                 // between subdivisions.
                 if (line.Contains("{") && line.Contains("}")){
@@ -235,7 +235,7 @@ public class GameDirector : MonoBehaviour
 
                 for (int i = 0; i < ary_line.Length; i++)
                 {
-                    // "0" marks an empty subdivision. It still moves subDelay1 forward.
+                    // "0" marks an empty subdivision. It still moves subDelay forward.
                     if (ary_line[i] != "0")
                     {
                         string[] measureTypeGateLine = ary_line[i].Split('&');
@@ -245,32 +245,32 @@ public class GameDirector : MonoBehaviour
                             // perfect to the maximum score. For example 2 beats at 120 BPM gives 2
                             // ticks, 0.25 s and 0.5 s after the head.
                             if(measureTypeGateLine[j][0] == '3' && measureTypeGateLine[j].Contains("{") && measureTypeGateLine[j].Contains("}")){ //長押しのとき
-                                Note note1 = new Note();
+                                Note note = new Note();
                                 string strR = extract(measureTypeGateLine[j], "{}")[0];
                                 float beatNum = float.Parse(strR, CultureInfo.InvariantCulture);
-                                note1.longBeatNum = beatNum;
+                                note.longBeatNum = beatNum;
                                 measureTypeGateLine[j] = measureTypeGateLine[j].Replace("{" + strR + "}", ""); //{strn}の削除
                                 string[] typeGate = measureTypeGateLine[j].Split(':');
-                                note1.time = delay + subDelay1;
-                                note1.type = int.Parse(typeGate[0]) - 1;
-                                note1.gate = int.Parse(typeGate[1]) - 1;
-                                note1.scrollTime = scrollTime / SaveDataManager.saveData.settings.scrollSpeed;
+                                note.time = delay + subDelay;
+                                note.type = int.Parse(typeGate[0]) - 1;
+                                note.gate = int.Parse(typeGate[1]) - 1;
+                                note.scrollTime = scrollTime / SaveDataManager.saveData.settings.scrollSpeed;
                                 List<double> noteTimes = new List<double>();
                                 double n = 0;
                                 for (int k = 0; k < (int)(2 * beatNum) - 2; k++)
                                 {
                                     n += 30/bpm;
-                                    noteTimes.Add(note1.time + n);
+                                    noteTimes.Add(note.time + n);
                                     totalscore += perfectScore;
                                 }
-                                note1.longNoteTimes = noteTimes.ToArray();
-                                notesList.Add(note1);
+                                note.longNoteTimes = noteTimes.ToArray();
+                                notesList.Add(note);
                             }else if (measureTypeGateLine[j].Contains("{") && measureTypeGateLine[j].Contains("}")){ //SUDDEN・HIDDEN
                                 Note note = new Note();
                                 string strM = extract(measureTypeGateLine[j], "{}")[0];
                                 measureTypeGateLine[j] = measureTypeGateLine[j].Replace("{" + strM + "}", ""); //{strn}の削除
                                 string[] typeGate = measureTypeGateLine[j].Split(':');
-                                note.time = delay + subDelay1;
+                                note.time = delay + subDelay;
                                 note.type = int.Parse(typeGate[0]) - 1;
                                 note.gate = int.Parse(typeGate[1]) - 1;
                                 note.scrollTime = scrollTime / SaveDataManager.saveData.settings.scrollSpeed;
@@ -309,7 +309,7 @@ public class GameDirector : MonoBehaviour
                             }else{ //普通のとき
                                 Note note = new Note();
                                 string[] typeGate = measureTypeGateLine[j].Split(':');
-                                note.time = delay + subDelay1;
+                                note.time = delay + subDelay;
                                 note.type = int.Parse(typeGate[0]) - 1;
                                 note.gate = int.Parse(typeGate[1]) - 1;
                                 note.scrollTime = scrollTime / SaveDataManager.saveData.settings.scrollSpeed;
@@ -317,9 +317,9 @@ public class GameDirector : MonoBehaviour
                             }
                         }
                     }
-                    subDelay1 += time1 / ary_line.Length;
+                    subDelay += measureTime / ary_line.Length;
                 }
-                delay += time1;
+                delay += measureTime;
             }
             #endregion
         }
@@ -335,27 +335,27 @@ public class GameDirector : MonoBehaviour
 
         #region notesの交通
         //notes[gate, index]
-        int[] gateCounter1 = new int[8];
+        int[] gateCounter = new int[8];
         for (int i = 0; i < notesList.Count; i++)
         {
             for (int j = 0; j<8; j++)
             {
                 if(notesList[i].gate == j)
                 {
-                    gateCounter1[j]++;
+                    gateCounter[j]++;
                 }
             }
         }
-        int amax1 = gateCounter1.Max();
+        int maxGateCount = gateCounter.Max();
         // Holds notes per gate in chart order. The second size is the largest gate count plus 1,
         // so the array is never zero-sized.
-        notes = new Note [8, amax1 + 1];
-        gateCounter1.Initialize();
-        gateCounter1 = new int[8];
+        notes = new Note [8, maxGateCount + 1];
+        gateCounter.Initialize();
+        gateCounter = new int[8];
         for (int i = 0; i < notesList.Count; i++)
         {
-            notes[notesList[i].gate, gateCounter1[notesList[i].gate]] = notesList[i];
-            gateCounter1[notesList[i].gate]++;
+            notes[notesList[i].gate, gateCounter[notesList[i].gate]] = notesList[i];
+            gateCounter[notesList[i].gate]++;
         }
         #endregion
 
@@ -466,13 +466,13 @@ public class GameDirector : MonoBehaviour
                 }
             }
             // Only drives the autoplay click. It assumes notesList is in time order.
-            if (noteCouonter2 < notesList.Count && (initialNoteTime + notesList[noteCouonter2].time - AudioSettings.dspTime <= 0))
+            if (noteCounter < notesList.Count && (initialNoteTime + notesList[noteCounter].time - AudioSettings.dspTime <= 0))
             {
                 if (autoPlay)
                 {
                     se[0].Play();
                 }
-                noteCouonter2++;
+                noteCounter++;
             }
             if (Input.GetKeyDown(KeyCode.F1))
             {
@@ -485,47 +485,47 @@ public class GameDirector : MonoBehaviour
     
     private GameObject Instantiate_Note(Note note)
     {
-        GameObject instance = null;
+        GameObject prefab = null;
         if(note.type == 2){
-            instance = longNote;
+            prefab = longNote;
         }else if (note.gate < 4)
         {
             if (note.type == 0)
             {
-                instance = floorNote1;
+                prefab = floorNote1;
             }else if (note.type == 1)
             {
-                instance = floorNote2;
+                prefab = floorNote2;
             }
         }else
         {
             if (note.type == 0)
             {
-                instance = skyNote1;
+                prefab = skyNote1;
             }else if (note.type == 1)
             {
-                instance = skyNote2;
+                prefab = skyNote2;
             }
         }
-        if (instance == null)
+        if (prefab == null)
         {
-            instance = new GameObject(); //どのパターンにも合致しないときダミー
+            prefab = new GameObject(); //どのパターンにも合致しないときダミー
         }
-        GameObject instance1 = Instantiate(instance, instantiatePos[note.gate], Quaternion.identity); //音符を生成する
-        instance1.GetComponent<NoteController>().sec = note.scrollTime;
-        instance1.GetComponent<NoteController>().motionProperty = note.motionProperty;
-        instance1.GetComponent<NoteController>().gameDirector = GetComponent<GameDirector>();
+        GameObject instance = Instantiate(prefab, instantiatePos[note.gate], Quaternion.identity); //音符を生成する
+        instance.GetComponent<NoteController>().sec = note.scrollTime;
+        instance.GetComponent<NoteController>().motionProperty = note.motionProperty;
+        instance.GetComponent<NoteController>().gameDirector = GetComponent<GameDirector>();
         if(note.type == 2){
-            instance1.GetComponent<NoteController>().type = note.type;
+            instance.GetComponent<NoteController>().type = note.type;
 
-            instance1.GetComponent<LongNoteController>().beat = note.longBeatNum;
-            instance1.GetComponent<LongNoteController>().gate = note.gate;
-            instance1.GetComponent<LongNoteController>().scrollTime = note.scrollTime;
-            instance1.GetComponent<LongNoteController>().gameDirector = GetComponent<GameDirector>();
-            instance1.GetComponent<LongNoteController>().judgeTiming = note.time + initialNoteTime;
+            instance.GetComponent<LongNoteController>().beat = note.longBeatNum;
+            instance.GetComponent<LongNoteController>().gate = note.gate;
+            instance.GetComponent<LongNoteController>().scrollTime = note.scrollTime;
+            instance.GetComponent<LongNoteController>().gameDirector = GetComponent<GameDirector>();
+            instance.GetComponent<LongNoteController>().judgeTiming = note.time + initialNoteTime;
         }
-        instance1.SetActive(false);
-        return instance1;
+        instance.SetActive(false);
+        return instance;
     }
     /// <summary>
     /// Finds the smallest launch time among notes not yet launched, and returns every note equal to

@@ -28,7 +28,7 @@ public class NoteJudgement : MonoBehaviour
     /// <summary>
     /// Lane keys by lane index 0-7. The order must match the lanes in gamedirector.notes.
     /// </summary>
-    private string[] dict = { "d", "f", "j", "k", "e", "r", "u", "i" };
+    private string[] keys = { "d", "f", "j", "k", "e", "r", "u", "i" };
     // Start is called before the first frame update
     void Start()
     {
@@ -65,7 +65,7 @@ public class NoteJudgement : MonoBehaviour
                             gate_notenum[i]++;
                     }
                     //入力時
-                    else if(Input.GetKeyDown(dict[i]))
+                    else if(Input.GetKeyDown(keys[i]))
                     {
                         // A press on a held long note skips the miss test, because judge is
                         // already true for it.
@@ -144,7 +144,7 @@ public class NoteJudgement : MonoBehaviour
             // Each beat is judged by whether the key is held once its time has passed, not by a
             // key press.
             if(AudioSettings.dspTime > ms){//指定の時間を超えた場合判定を行う。入力タイミングではないのは判定が遅くなるから。
-                if(Input.GetKey(dict[x])) {
+                if(Input.GetKey(keys[x])) {
                     gamedirector.UpdateScore("perfect", "");
                     //longbeatの判定
                     uimanager.Judgement(x, "perfect");

@@ -200,8 +200,7 @@ public class ResultManager : MonoBehaviour
             if(text == "invalid request" || text == "something went wrong"){
                 Debug.Log("ランキングデータの取得に失敗しました:" + text);
             }else{
-                Data rankingData = new Data();
-                rankingData = JsonSerializer.Deserialize<Data>(text);
+                RankingData rankingData = JsonSerializer.Deserialize<RankingData>(text);
                 Debug.Log("ランキングデータを取得しました。\n"  + text);
                 
                 foreach(var record in rankingData.ranking_data){
@@ -212,7 +211,7 @@ public class ResultManager : MonoBehaviour
         }
     }
 
-    private class Data{
+    private class RankingData{
         public int total {get; set;}
         public PlayerRecord my_record {get; set;}
         public PlayerRecord[] ranking_data {get; set;}
