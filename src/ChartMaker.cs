@@ -231,8 +231,7 @@ public class ChartMaker: MonoBehaviour{
             measures[difficulty][selectedMeasure].bpm = bpm;
             
             //update time
-            float t = 0;
-            measures[difficulty][0].time = t;
+            measures[difficulty][0].time = 0;
             for(int i = 0; i < measures[difficulty].Count()-1; i++){
                 // Recomputes every measure's start time from zero, because a BPM change on one
                 // measure shifts the start of every later measure. A measure with bpm 0 yields an
@@ -250,8 +249,7 @@ public class ChartMaker: MonoBehaviour{
             measures[difficulty][selectedMeasure].beat = beat;
             
             //update time
-            float t = 0;
-            measures[difficulty][0].time = t;
+            measures[difficulty][0].time = 0;
             for(int i = 0; i < measures[difficulty].Count()-1; i++){
                 // Same full recomputation as for BPM: a beat change alters this measure's length
                 // and so every later start time.
@@ -280,8 +278,7 @@ public class ChartMaker: MonoBehaviour{
             measures[difficulty][selectedMeasure].delay = float.Parse(ifDelay.text);
 
             //update time
-            float t = 0;
-            measures[difficulty][0].time = t;
+            measures[difficulty][0].time = 0;
             for(int i = 0; i < measures[difficulty].Count()-1; i++){
                 // Delay is stored on the measure it precedes, so changing it moves this measure
                 // and all later ones.
@@ -292,7 +289,7 @@ public class ChartMaker: MonoBehaviour{
         // Maps the scrollbar 0..1 onto measure indices 0..Count-1. Example: 5 measures, value 0.6
         // gives round(2.4) = 2. The value is saved and restored because UpdateMeasure rewrites the
         // scrollbar through ReDraw.
-        int newValue = Mathf.RoundToInt(scrollbar.value * ((float)measures[difficulty].Count - 1)); //楽曲スライダーが動かされたときに小節を移動する
+        int newValue = Mathf.RoundToInt(scrollbar.value * (measures[difficulty].Count - 1)); //楽曲スライダーが動かされたときに小節を移動する
         if(selectedMeasure != newValue){
             float y = scrollbar.value;
             UpdateMeasure(newValue);
@@ -711,8 +708,8 @@ public class ChartMaker: MonoBehaviour{
     public void NextMeasure(bool b){ //mode:true->次の小節へ移動、リストの最後の小節にいるなら次小節を作成して移動。false->前の小節へ移動
         if(b){ //次の小節へ進む
             if(selectedMeasure == measures[difficulty].Count - 1){ //リストの末尾にいるなら新しく小節を作成する
-                UnityEngine.Debug.Log(measures.Count);
-                UnityEngine.Debug.Log(difficulty);
+                Debug.Log(measures.Count);
+                Debug.Log(difficulty);
                 // The new measure's start time is the current start plus the current length; its
                 // own delay starts at 0, so no delay term is added.
                 measures[difficulty].Add(new Measure { bpm = bpm, beat = beat, scrollSpeed = speed, time = measures[difficulty][selectedMeasure].time + 60 / measures[difficulty][selectedMeasure].bpm * measures[difficulty][selectedMeasure].beat});
@@ -1258,8 +1255,7 @@ public class ChartMaker: MonoBehaviour{
         //全難易度measureで時刻を振る
         foreach(var i in measures)
         {
-            float t = 0;
-            i[0].time = t;
+            i[0].time = 0;
             for (int j = 0; j < i.Count() - 1; j++)
             {
                 // Each measure starts where the previous one ends plus its own delay: length in
@@ -1379,7 +1375,7 @@ public class ChartMaker: MonoBehaviour{
             yield return www.SendWebRequest();
             if (www.result == UnityWebRequest.Result.ConnectionError)
             {
-                UnityEngine.Debug.Log(www.error);
+                Debug.Log(www.error);
                 ShowDialog(www.error);
             }
             else

@@ -303,8 +303,7 @@ public class GameDirector : MonoBehaviour
                                     }
                                 }
                                 tempmotionLines.Add(instantiatePos[note.gate] + new Vector3(0, 0, -100));
-                                Vector3[] motionProperty = tempmotionLines.ToArray();
-                                note.motionProperty = motionProperty;
+                                note.motionProperty = tempmotionLines.ToArray();
                                 notesList.Add(note);
                             }else{ //普通のとき
                                 Note note = new Note();

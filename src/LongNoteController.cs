@@ -15,7 +15,7 @@ public class LongNoteController : MonoBehaviour
     public double judgeTiming;
 
     private MeshFilter meshfilter;
-    MeshRenderer mr = new MeshRenderer();
+    MeshRenderer mr;
     public Material originalMatl;
     public Material touchedMatl;
     private bool matlChanged;

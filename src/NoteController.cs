@@ -20,8 +20,8 @@ public class NoteController : MonoBehaviour
         {
             optionMove = true;
             timePoint = new float[motionProperty.Length];
-            for(int i=0; i<motionProperty.Length; i++) timePoint[i]=(float)sec*(i+1)/(motionProperty.Length);
-            vec = motionProperty[0]-(Vector3)transform.position;
+            for(int i=0; i<motionProperty.Length; i++) timePoint[i]=sec*(i+1)/(motionProperty.Length);
+            vec = motionProperty[0]-transform.position;
         }
     }
     
@@ -46,7 +46,7 @@ public class NoteController : MonoBehaviour
                 }
                 else
                 {
-                    transform.Translate(vec * Time.deltaTime*100/(float)sec);
+                    transform.Translate(vec * Time.deltaTime*100/sec);
                 }
                 
                 timepassed += Time.deltaTime;

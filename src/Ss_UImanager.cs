@@ -112,9 +112,7 @@ public class SS_UImanager : MonoBehaviour
         Texture2D texture = new Texture2D(width, height);
         texture.LoadImage(rb);
         // A pivot of Vector2.zero puts the sprite's origin at its bottom-left corner.
-        Sprite sp = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height),Vector2.zero);
-        
-        return sp;
+        return Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height),Vector2.zero);
     }
     public void play(){
         // Both indices start at 0 if nothing was clicked. A level of 0 means the song has no chart

@@ -200,9 +200,7 @@ public class UImanager : MonoBehaviour
         for (int i = 0; i < 4; i++) height = height * 256 + rb[pos++];
         Texture2D texture = new Texture2D(width, height);
         texture.LoadImage(rb);
-        Sprite sp = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height),Vector2.zero);
-        
-        return sp;
+        return Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height),Vector2.zero);
     }
     /// <summary>
     /// Adds 0.1 per frame, so a lane at 0.1 reaches full brightness in about nine frames of
