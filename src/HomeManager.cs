@@ -240,7 +240,7 @@ public class HomeManager : MonoBehaviour
         form.AddField("password", password);
         Debug.Log("ログイン中");
 
-        using (UnityWebRequest www = UnityWebRequest.Post("rhythm-server.example/login/login.php", form))
+        using (UnityWebRequest www = UnityWebRequest.Post(GameData.SERVER_ADDRESS + "/login/login.php", form))
         {
             yield return www.SendWebRequest();
 
@@ -283,7 +283,7 @@ public class HomeManager : MonoBehaviour
         form.AddField("token", GameData.token);
         form.AddField("last_check_date", SaveDataManager.saveData.last_check_date);
         Debug.Log("新曲を確認中");
-        using (UnityWebRequest www = UnityWebRequest.Post("rhythm-server.example/search-new-songs/search-new-songs.php", form))
+        using (UnityWebRequest www = UnityWebRequest.Post(GameData.SERVER_ADDRESS + "/search-new-songs/search-new-songs.php", form))
         {
             yield return www.SendWebRequest();
 
@@ -363,7 +363,7 @@ public class HomeManager : MonoBehaviour
                 form.AddField("token", GameData.token);
                 form.AddField("last_check_date", SaveDataManager.saveData.last_check_date);
                 Debug.Log("新しいお知らせを確認中");
-                using (var www2 = UnityWebRequest.Post("rhythm-server.example/news/news.php", form))
+                using (var www2 = UnityWebRequest.Post(GameData.SERVER_ADDRESS + "/news/news.php", form))
                 {
                     yield return www2.SendWebRequest();
 
@@ -403,7 +403,7 @@ public class HomeManager : MonoBehaviour
         form.AddField("email", email);
         Debug.Log("送信中");
 
-        using (UnityWebRequest www = UnityWebRequest.Post("rhythm-server.example/sign-up/sign-up.php", form))
+        using (UnityWebRequest www = UnityWebRequest.Post(GameData.SERVER_ADDRESS + "/sign-up/sign-up.php", form))
         {
             yield return www.SendWebRequest();
 
@@ -436,7 +436,7 @@ public class HomeManager : MonoBehaviour
         form.AddField("verification_code", verification_code);
         Debug.Log("送信中");
 
-        using (UnityWebRequest www = UnityWebRequest.Post("rhythm-server.example/sign-up/verify.php", form))
+        using (UnityWebRequest www = UnityWebRequest.Post(GameData.SERVER_ADDRESS + "/sign-up/verify.php", form))
         {
             yield return www.SendWebRequest();
 
@@ -481,7 +481,7 @@ public class HomeManager : MonoBehaviour
         form.AddField("player_name", player_name);
         Debug.Log("送信中");
 
-        using (UnityWebRequest www = UnityWebRequest.Post("rhythm-server.example/sign-up/reset.php", form))
+        using (UnityWebRequest www = UnityWebRequest.Post(GameData.SERVER_ADDRESS + "/sign-up/reset.php", form))
         {
             yield return www.SendWebRequest();
 
@@ -513,7 +513,7 @@ public class HomeManager : MonoBehaviour
         form.AddField("verification_code", verification_code);
         Debug.Log("送信中");
 
-        using (UnityWebRequest www = UnityWebRequest.Post("rhythm-server.example/sign-up/reset.php", form))
+        using (UnityWebRequest www = UnityWebRequest.Post(GameData.SERVER_ADDRESS + "/sign-up/reset.php", form))
         {
             yield return www.SendWebRequest();
 
@@ -549,7 +549,7 @@ public class HomeManager : MonoBehaviour
         form.AddField("password", newPassword);
         Debug.Log("送信中");
 
-        using (UnityWebRequest www = UnityWebRequest.Post("rhythm-server.example/sign-up/reset.php", form))
+        using (UnityWebRequest www = UnityWebRequest.Post(GameData.SERVER_ADDRESS + "/sign-up/reset.php", form))
         {
             yield return www.SendWebRequest();
 
